@@ -58,7 +58,7 @@ namespace WelbeRex.Core.Infrastructure.SQL.Repositories
                     // The anonymous object's property names become the procedure's parameter
                     // names, so renaming productPath, isShow or isEnabled here changes what the
                     // procedure receives.
-                    return await con.QueryFirstOrDefaultAsyncExt<CollectionConfigurations>(storedProcedureName: "[api].[collectionDetails]",
+                    return await con.QueryFirstOrDefaultAsyncExt<CollectionConfigurations>(sql: "[api].[collectionDetails]",
                         param: new { productPath, isShow, isEnabled },
                         commandType: CommandType.StoredProcedure
                     );
@@ -89,7 +89,7 @@ namespace WelbeRex.Core.Infrastructure.SQL.Repositories
                     // The parameters object is passed whole, so every public property on it
                     // becomes a stored-procedure parameter. Adding a property means the procedure
                     // must accept a parameter of that name.
-                    return await con.QueryAsyncExt<CollectionConfigurations>(storedProcedureName: "[app].[CollectionsPaginated]",
+                    return await con.QueryAsyncExt<CollectionConfigurations>(sql: "[app].[CollectionsPaginated]",
                         param: collectionConfigurationParameters,
                         commandType: CommandType.StoredProcedure
                     );
@@ -111,7 +111,7 @@ namespace WelbeRex.Core.Infrastructure.SQL.Repositories
                 await using (SqlConnection con = new SqlConnection(_sQLConnectionHelper.GetConnectionStringByType(ConnectionStringType.Default)))
                 {
                     return await con.QueryFirstOrDefaultAsyncExt<string>(
-                        storedProcedureName: "[crawler].[getProductPathFromContractAddress]",
+                        sql: "[crawler].[getProductPathFromContractAddress]",
                         param: new { address, platform },
                         commandType: CommandType.StoredProcedure
                     );
@@ -139,7 +139,7 @@ namespace WelbeRex.Core.Infrastructure.SQL.Repositories
                 {
                     // A 120-second command timeout replaces the provider default for this query
                     // only.
-                    return await con.QueryAsyncExt<CollectionConfigurations>(storedProcedureName: "[app].[isShowCollections]",
+                    return await con.QueryAsyncExt<CollectionConfigurations>(sql: "[app].[isShowCollections]",
                         param: new { isShow = true, databaseTypeId, platform },
                         commandType: CommandType.StoredProcedure,
                         commandTimeout: 120
@@ -169,7 +169,7 @@ namespace WelbeRex.Core.Infrastructure.SQL.Repositories
             {
                 await using (SqlConnection con = new SqlConnection(_sQLConnectionHelper.GetConnectionStringByType(ConnectionStringType.Default)))
                 {
-                    return await con.QueryAsyncExt<CollectionContractAddressDetails>(storedProcedureName: "[app].[getContractAddressDetails]",
+                    return await con.QueryAsyncExt<CollectionContractAddressDetails>(sql: "[app].[getContractAddressDetails]",
                         param: new { platform, contractAddress, productPath, offset, limit, databaseTypeId, isShow },
                         commandType: CommandType.StoredProcedure,
                         commandTimeout: 120
@@ -197,7 +197,7 @@ namespace WelbeRex.Core.Infrastructure.SQL.Repositories
             {
                 await using (var con = new SqlConnection(connectionString))
                 {
-                    return await con.QueryAsyncExt<MarketCapOvertimeModel>(storedProcedureName: "[api_getMarketCapOverTime]",
+                    return await con.QueryAsyncExt<MarketCapOvertimeModel>(sql: "[api_getMarketCapOverTime]",
                         param: new { interval },
                         commandType: CommandType.StoredProcedure
                     );
@@ -225,7 +225,7 @@ namespace WelbeRex.Core.Infrastructure.SQL.Repositories
             {
                 await using (var connection = new SqlConnection(connectionString))
                 {
-                    var sets = await connection.QueryAsyncExt<CollectionTopSetsCSVModel>(storedProcedureName: $"api_getTopSetsCSV",
+                    var sets = await connection.QueryAsyncExt<CollectionTopSetsCSVModel>(sql: $"api_getTopSetsCSV",
                         param: new { start, number },
                         commandType: CommandType.StoredProcedure
                     );
@@ -252,7 +252,7 @@ namespace WelbeRex.Core.Infrastructure.SQL.Repositories
             {
                 await using (var connection = new SqlConnection(connectionString))
                 {
-                    var series = await connection.QueryAsyncExt<CollectionTopSeriesCSVModel>(storedProcedureName: $"api_getTopSeriesCSV",
+                    var series = await connection.QueryAsyncExt<CollectionTopSeriesCSVModel>(sql: $"api_getTopSeriesCSV",
                         param: new { start, number },
                         commandType: CommandType.StoredProcedure
                     );
@@ -280,7 +280,7 @@ namespace WelbeRex.Core.Infrastructure.SQL.Repositories
                     // The procedure returns two result sets that must be read in order. The first
                     // holds the item rows and the second holds a single labels row; reading them
                     // out of order would map the wrong columns.
-                    using (var reader = await connection.QueryMultipleAsyncExt(storedProcedureName: $"api_getTopPrimarySetItemsCSV", param: new { start, number }, commandType: CommandType.StoredProcedure))
+                    using (var reader = await connection.QueryMultipleAsyncExt(sql: $"api_getTopPrimarySetItemsCSV", param: new { start, number }, commandType: CommandType.StoredProcedure))
                     {
                         // The `true` argument buffers the rows in memory, and ToList copies them
                         // before the reader and connection are disposed.
@@ -319,7 +319,7 @@ namespace WelbeRex.Core.Infrastructure.SQL.Repositories
                 {
                     // Follows the same two-result-set order as GetTopPrimarySetItemsCSVAsync: name
                     // rows first, then one row of labels.
-                    using (var reader = await connection.QueryMultipleAsyncExt(storedProcedureName: $"api_getTopNamesCSV",
+                    using (var reader = await connection.QueryMultipleAsyncExt(sql: $"api_getTopNamesCSV",
                         param: new { start, number },
                         commandType: CommandType.StoredProcedure
                     ))
@@ -354,7 +354,7 @@ namespace WelbeRex.Core.Infrastructure.SQL.Repositories
             {
                 await using (var connection = new SqlConnection(connectionString))
                 {
-                    var owners = await connection.QueryAsyncExt<CollectionTopOwnerModel>(storedProcedureName: $"api_getTopOwnersCSV",
+                    var owners = await connection.QueryAsyncExt<CollectionTopOwnerModel>(sql: $"api_getTopOwnersCSV",
                         param: new { start, number },
                         commandType: CommandType.StoredProcedure
                     );
@@ -380,7 +380,7 @@ namespace WelbeRex.Core.Infrastructure.SQL.Repositories
             {
                 await using (var connection = new SqlConnection(connectionString))
                 {
-                    result = await connection.QueryFirstOrDefaultAsyncExt<CollectionConfigurationByPath>(storedProcedureName: $"[api].[getProductConfigByPath]",
+                    result = await connection.QueryFirstOrDefaultAsyncExt<CollectionConfigurationByPath>(sql: $"[api].[getProductConfigByPath]",
                         param: new { productPath },
                         commandType: CommandType.StoredProcedure
                     );

@@ -99,7 +99,7 @@ namespace WelbeRex.Core.Infrastructure.SQL.Repositories
             }
             catch (Exception ex)
             {
-                _logger.LogError(ex, "GlobalTransactionSummariesRepository.GetDailyAsync - {@ExceptionAdditionalData}", ex.Data);
+                _logger.LogError(ex, "GlobalTransactionSummariesRepository.GetYearlyAsync - {@ExceptionAdditionalData}", ex.Data);
                 return null;
             }
         }
