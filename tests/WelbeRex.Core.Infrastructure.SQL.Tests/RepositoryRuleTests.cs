@@ -19,10 +19,11 @@ public class RepositoryRuleTests
     static readonly CollectionWithAddressModel EmptyCollection = new() { CollectionId = "p", ConnectionString = Empty, PlatformId = 7 };
     static readonly DateTime Day = new(2030, 1, 2);
 
+    static RepositoryRuleTests() => Harness.Sql("CREATE DATABASE IF NOT EXISTS standin_empty");
+
     static T Failing<T>() where T : notnull
     {
         var repository = Harness.Resolve<T>();
-        Harness.Sql("CREATE DATABASE IF NOT EXISTS standin_empty");
         ConfigurationHelper.Configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?> { ["SlamXConnection"] = Empty }).Build();
         Harness.Log.Take();
         return repository;
