@@ -13,6 +13,7 @@ using System.Threading.Tasks;
 using Dapper;
 using System.Runtime.CompilerServices;
 using System.Reflection;
+using System.Text.RegularExpressions;
 
 namespace WelbeRex.Core.Infrastructure.SQL.Extensions
 {
@@ -378,10 +379,10 @@ namespace WelbeRex.Core.Infrastructure.SQL.Extensions
 
             //add connectionstring (removes the username/passwords)
             connectionString = connectionString.ToLower();
-            // The string is already lowercased, so "User ID" or "PASSWORD" in any casing matches.
-            // IndexOf gives -1 when a key is absent.
-            var connStringIndex = connectionString.IndexOf("user id"); 
-            var passwordIndex = connectionString.IndexOf("password");
+            // The string is already lowercased, so "User ID" or "PASSWORD" in any casing matches,
+            // and so do their short forms (uid, user, pwd). -1 means a key is absent.
+            var connStringIndex = KeyIndex(connectionString, "user id|uid|user");
+            var passwordIndex = KeyIndex(connectionString, "password|pwd");
             // The earlier of the two keys is chosen, so cutting there removes both credentials.
             // Example: "data source=s;user id=u;password=p" has "user id" at 14 and "password" at
             // 24, so connStringIndex stays 14. If only "password" occurs, its index is used.
@@ -402,7 +403,15 @@ namespace WelbeRex.Core.Infrastructure.SQL.Extensions
                 foreach (string param in dynParams.ParameterNames)
                 {
                     //Note: I don`t use value in getting the value as you will face exception if its byte[] or other non-readable objects
-                    ex.Data.Add(param, dynParams.Get<dynamic>(param).ToString());
+                    ex.Data.Add(param, dynParams.Get<dynamic>(param)?.ToString());
+                }
+            }
+            else if (paramList is IEnumerable<KeyValuePair<string, object>> pairs)
+            {
+                // Dapper sends a dictionary's entries as the parameters, so each entry is added.
+                foreach (var pair in pairs)
+                {
+                    ex.Data.Add(pair.Key, pair.Value?.ToString());
                 }
             }
             else if (paramList != null)
@@ -418,6 +427,13 @@ namespace WelbeRex.Core.Infrastructure.SQL.Extensions
                     ex.Data.Add(p.Name, p?.GetValue(paramList)?.ToString());
                 }
             }            
+        }
+
+        // Where the first of the given keys starts a setting of the connection string, or -1.
+        private static int KeyIndex(string connectionString, string keys)
+        {
+            var match = Regex.Match(connectionString, $@"(?<=^|;)\s*(?:{keys})\s*=");
+            return match.Success ? match.Index : -1;
         }
     }
 }

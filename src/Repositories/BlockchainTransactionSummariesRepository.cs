@@ -115,7 +115,7 @@ namespace WelbeRex.Core.Infrastructure.SQL.Repositories
                 // sends properties with those names rather than the startDate and endDate used by
                 // the monthly and daily calls.
                 return await connection.QueryAsyncExt<BlockchainBucketTransactionSummaryModel>(
-                 "api.getPlatformBucketSummaries",
+                 "api.getPlatformBucketSummaries_blockchain",
                  new
                  {
                      platform,

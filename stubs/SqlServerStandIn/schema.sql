@@ -93,8 +93,8 @@ DROP PROCEDURE IF EXISTS `api.getPlatformDailySummaries_blockchain`;
 CREATE PROCEDURE `api.getPlatformDailySummaries_blockchain`(platform VARCHAR(100), startDate DATETIME(3), endDate DATETIME(3))
  SELECT DATE(t.transactedOn) `Date`, COUNT(*) TransactionCount, SUM(t.amount) Volume
  FROM transactions t WHERE t.platform = platform AND DATE(t.transactedOn) BETWEEN DATE(startDate) AND DATE(endDate) GROUP BY 1 ORDER BY 1;
-DROP PROCEDURE IF EXISTS `api.getPlatformBucketSummaries`;
-CREATE PROCEDURE `api.getPlatformBucketSummaries`(platform VARCHAR(100), startTime DATETIME(3), endTime DATETIME(3))
+DROP PROCEDURE IF EXISTS `api.getPlatformBucketSummaries_blockchain`;
+CREATE PROCEDURE `api.getPlatformBucketSummaries_blockchain`(platform VARCHAR(100), startTime DATETIME(3), endTime DATETIME(3))
  SELECT DATE(t.transactedOn) + INTERVAL HOUR(t.transactedOn) HOUR BucketStart, COUNT(*) TransactionCount, SUM(t.amount) Volume
  FROM transactions t WHERE t.platform = platform AND t.transactedOn BETWEEN startTime AND endTime GROUP BY 1 ORDER BY 1;
 DROP PROCEDURE IF EXISTS `api.getGlobalMonthlySummaries`;

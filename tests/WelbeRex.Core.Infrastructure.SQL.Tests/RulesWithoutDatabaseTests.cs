@@ -98,5 +98,16 @@ public class RulesWithoutDatabaseTests
         Assert.IsType<SqlException>(error.InnerException);
         Assert.Equal("data source=127.0.0.1,9;", error.Data["SqlConnectionString"]);
         Assert.Equal("Ethereum", error.Data["platform"]);
+
+        parameters.Add("address", null);
+        await using var shortKeys = new SqlConnection("Data Source=127.0.0.1,9;UID=Someone;PWD=Secret;Connect Timeout=1");
+        error = await Assert.ThrowsAsync<Exception>(() => shortKeys.QueryAsyncExt<int>("[api].[anything]", parameters));
+        Assert.IsType<SqlException>(error.InnerException);
+        Assert.Equal("data source=127.0.0.1,9;", error.Data["SqlConnectionString"]);
+        Assert.True(error.Data.Contains("address") && error.Data["address"] == null);
+
+        error = await Assert.ThrowsAsync<Exception>(() => shortKeys.ExecuteAsyncExt("[api].[anything]", new Dictionary<string, object> { ["Id"] = 5 }));
+        Assert.IsType<SqlException>(error.InnerException);
+        Assert.Equal("5", error.Data["Id"]);
     }
 }
