@@ -30,12 +30,12 @@ namespace WelbeRex.Core.Infrastructure.SQL.Repositories
         /// connection read it; the CSV and market-cap methods ignore it in favour of their
         /// connectionString argument.
         /// </summary>
-        private readonly ISQLConnectionHelper _sQLConnectionHelper;
+        private readonly ISQLConnectionHelper _sqlConnectionHelper;
         private readonly ILogger<CollectionConfigurationRepository> _logger;
 
-        public CollectionConfigurationRepository(ISQLConnectionHelper sQLConnectionHelper, ILogger<CollectionConfigurationRepository> logger)
+        public CollectionConfigurationRepository(ISQLConnectionHelper sqlConnectionHelper, ILogger<CollectionConfigurationRepository> logger)
         {
-            _sQLConnectionHelper = sQLConnectionHelper;
+            _sqlConnectionHelper = sqlConnectionHelper;
             _logger = logger;
         }
 
@@ -53,7 +53,7 @@ namespace WelbeRex.Core.Infrastructure.SQL.Repositories
                 // The `return await` inside the `await using` block matters: the query finishes
                 // before the connection is disposed. Returning the unawaited task would dispose
                 // the connection while the query might still be running.
-                await using (SqlConnection con = new SqlConnection(_sQLConnectionHelper.GetConnectionStringByType(ConnectionStringType.Default)))
+                await using (SqlConnection con = new SqlConnection(_sqlConnectionHelper.GetConnectionStringByType(ConnectionStringType.Default)))
                 {
                     // The anonymous object's property names become the procedure's parameter
                     // names, so renaming productPath, isShow or isEnabled here changes what the
@@ -84,7 +84,7 @@ namespace WelbeRex.Core.Infrastructure.SQL.Repositories
         {
             try
             {
-                await using (SqlConnection con = new SqlConnection(_sQLConnectionHelper.GetConnectionStringByType(ConnectionStringType.Default)))
+                await using (SqlConnection con = new SqlConnection(_sqlConnectionHelper.GetConnectionStringByType(ConnectionStringType.Default)))
                 {
                     // The parameters object is passed whole, so every public property on it
                     // becomes a stored-procedure parameter. Adding a property means the procedure
@@ -108,7 +108,7 @@ namespace WelbeRex.Core.Infrastructure.SQL.Repositories
         {
             try
             {
-                await using (SqlConnection con = new SqlConnection(_sQLConnectionHelper.GetConnectionStringByType(ConnectionStringType.Default)))
+                await using (SqlConnection con = new SqlConnection(_sqlConnectionHelper.GetConnectionStringByType(ConnectionStringType.Default)))
                 {
                     return await con.QueryFirstOrDefaultAsyncExt<string>(
                         sql: "[crawler].[getProductPathFromContractAddress]",
@@ -135,7 +135,7 @@ namespace WelbeRex.Core.Infrastructure.SQL.Repositories
         {
             try
             {
-                await using (SqlConnection con = new SqlConnection(_sQLConnectionHelper.GetConnectionStringByType(ConnectionStringType.Default)))
+                await using (SqlConnection con = new SqlConnection(_sqlConnectionHelper.GetConnectionStringByType(ConnectionStringType.Default)))
                 {
                     // A 120-second command timeout replaces the provider default for this query
                     // only.
@@ -167,7 +167,7 @@ namespace WelbeRex.Core.Infrastructure.SQL.Repositories
         {
             try
             {
-                await using (SqlConnection con = new SqlConnection(_sQLConnectionHelper.GetConnectionStringByType(ConnectionStringType.Default)))
+                await using (SqlConnection con = new SqlConnection(_sqlConnectionHelper.GetConnectionStringByType(ConnectionStringType.Default)))
                 {
                     return await con.QueryAsyncExt<CollectionContractAddressDetails>(sql: "[app].[getContractAddressDetails]",
                         param: new { platform, contractAddress, productPath, offset, limit, databaseTypeId, isShow },

@@ -25,11 +25,11 @@ public class PlatformRepository : IPlatformRepository
 {
     private readonly ILogger<PlatformRepository> _logger;
 
-    private readonly ISQLConnectionHelper _sQLConnectionHelper;
+    private readonly ISQLConnectionHelper _sqlConnectionHelper;
 
-    public PlatformRepository(ISQLConnectionHelper sQLConnectionHelper, ILogger<PlatformRepository> logger)
+    public PlatformRepository(ISQLConnectionHelper sqlConnectionHelper, ILogger<PlatformRepository> logger)
     {
-        _sQLConnectionHelper = sQLConnectionHelper;
+        _sqlConnectionHelper = sqlConnectionHelper;
         _logger = logger;
     }
 
@@ -52,7 +52,7 @@ public class PlatformRepository : IPlatformRepository
 
     public async Task<PlatformDetailModel> GetByNameAsync(string platformName)
     {
-        var connectionString = _sQLConnectionHelper.GetConnectionStringByType(ConnectionStringType.Default);
+        var connectionString = _sqlConnectionHelper.GetConnectionStringByType(ConnectionStringType.Default);
         await using var con = new SqlConnection(connectionString);
         {
             // The name is lowercased before the query, so "Ethereum" is sent as "ethereum", and
@@ -80,7 +80,7 @@ public class PlatformRepository : IPlatformRepository
 
     public async Task<PlatformDetailModel> GetByIdAsync(int platformId)
     {
-        var connectionString = _sQLConnectionHelper.GetConnectionStringByType(ConnectionStringType.Default);
+        var connectionString = _sqlConnectionHelper.GetConnectionStringByType(ConnectionStringType.Default);
         await using var con = new SqlConnection(connectionString);
         {
             try
@@ -106,7 +106,7 @@ public class PlatformRepository : IPlatformRepository
     /// </summary>
     public async Task<PlatformDetailModel> GetPlatformSymbolByNameAsync(string platform)
     {
-        var connectionString = _sQLConnectionHelper.GetConnectionStringByType(ConnectionStringType.Default);
+        var connectionString = _sqlConnectionHelper.GetConnectionStringByType(ConnectionStringType.Default);
         await using var con = new SqlConnection(connectionString);
         {
             try
@@ -133,7 +133,7 @@ public class PlatformRepository : IPlatformRepository
     private async Task<IEnumerable<Platform>> GetAllAsync(string query)
     {
         await using var con = new SqlConnection(
-            _sQLConnectionHelper.GetConnectionStringByType(ConnectionStringType.Default));
+            _sqlConnectionHelper.GetConnectionStringByType(ConnectionStringType.Default));
         try
         {
             return await con.QueryAsyncExt<Platform>(query, null, null, null, CommandType.StoredProcedure);

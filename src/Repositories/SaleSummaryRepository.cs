@@ -20,13 +20,13 @@ namespace WelbeRex.Core.Infrastructure.SQL.Repositories;
 
 public class SaleSummaryRepository : ISaleSummaryRepository
 {
-    private readonly ISQLConnectionHelper _sQLConnectionHelper;
+    private readonly ISQLConnectionHelper _sqlConnectionHelper;
 
     private readonly ILogger<SaleSummaryRepository> _logger;
 
-    public SaleSummaryRepository(ISQLConnectionHelper sQLConnectionHelper, ILogger<SaleSummaryRepository> logger)
+    public SaleSummaryRepository(ISQLConnectionHelper sqlConnectionHelper, ILogger<SaleSummaryRepository> logger)
     {
-        _sQLConnectionHelper = sQLConnectionHelper;
+        _sqlConnectionHelper = sqlConnectionHelper;
         _logger = logger;
     }
 
@@ -36,7 +36,7 @@ public class SaleSummaryRepository : ISaleSummaryRepository
         {
             // This is inside the try, unlike in OwnerNameLookupRepository, so a failure getting
             // the connection string is logged too.
-            var connectionString = _sQLConnectionHelper.GetConnectionStringByType(ConnectionStringType.Default);
+            var connectionString = _sqlConnectionHelper.GetConnectionStringByType(ConnectionStringType.Default);
             await using var con = new SqlConnection(connectionString);
             // The enumerable is returned directly with no ToList, so its materialisation depends
             // on QueryAsyncExt.
@@ -58,7 +58,7 @@ public class SaleSummaryRepository : ISaleSummaryRepository
         try
         {
             // Same flow as the daily method; only the procedure name and the row type differ.
-            var connectionString = _sQLConnectionHelper.GetConnectionStringByType(ConnectionStringType.Default);
+            var connectionString = _sqlConnectionHelper.GetConnectionStringByType(ConnectionStringType.Default);
             await using var con = new SqlConnection(connectionString);
             return await con.QueryAsyncExt<CollectionSaleSummaryMonthly>( 
                 "[api].[getcollectionMonthlySummaries]", new {productPath},

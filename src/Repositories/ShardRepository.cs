@@ -19,13 +19,13 @@ namespace WelbeRex.Core.Infrastructure.SQL.Repositories;
 
 public class ShardRepository : IShardRepository
 {
-    private readonly ISQLConnectionHelper _sQLConnectionHelper;
+    private readonly ISQLConnectionHelper _sqlConnectionHelper;
 
     private readonly ILogger<ShardRepository> _logger;
 
-    public ShardRepository(ISQLConnectionHelper sQLConnectionHelper, ILogger<ShardRepository> logger)
+    public ShardRepository(ISQLConnectionHelper sqlConnectionHelper, ILogger<ShardRepository> logger)
     {
-        _sQLConnectionHelper = sQLConnectionHelper;
+        _sqlConnectionHelper = sqlConnectionHelper;
         _logger = logger;
     }
 
@@ -36,7 +36,7 @@ public class ShardRepository : IShardRepository
             // This is inside the try, so failures while resolving the default connection string
             // are logged as well.
             await using var con = new SqlConnection(
-                _sQLConnectionHelper.GetConnectionStringByType(ConnectionStringType.Default));
+                _sqlConnectionHelper.GetConnectionStringByType(ConnectionStringType.Default));
             // No parameters are sent, so the procedure alone decides which Shards rows come back.
             return await con.QueryAsyncExt<Shards>("[app].[getAllConnectionStrings]", null, null, null,
                 CommandType.StoredProcedure);
