@@ -424,7 +424,7 @@ namespace WelbeRex.Core.Infrastructure.SQL.Extensions
                 {
                     // A property whose value is null is stored as a null entry instead of failing
                     // on ToString.
-                    ex.Data.Add(p.Name, p?.GetValue(paramList)?.ToString());
+                    ex.Data.Add(p.Name, p.GetValue(paramList)?.ToString());
                 }
             }            
         }

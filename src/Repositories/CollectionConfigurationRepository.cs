@@ -225,7 +225,7 @@ namespace WelbeRex.Core.Infrastructure.SQL.Repositories
             {
                 await using (var connection = new SqlConnection(connectionString))
                 {
-                    var sets = await connection.QueryAsyncExt<CollectionTopSetsCSVModel>(sql: $"api_getTopSetsCSV",
+                    var sets = await connection.QueryAsyncExt<CollectionTopSetsCSVModel>(sql: "api_getTopSetsCSV",
                         param: new { start, number },
                         commandType: CommandType.StoredProcedure
                     );
@@ -252,7 +252,7 @@ namespace WelbeRex.Core.Infrastructure.SQL.Repositories
             {
                 await using (var connection = new SqlConnection(connectionString))
                 {
-                    var series = await connection.QueryAsyncExt<CollectionTopSeriesCSVModel>(sql: $"api_getTopSeriesCSV",
+                    var series = await connection.QueryAsyncExt<CollectionTopSeriesCSVModel>(sql: "api_getTopSeriesCSV",
                         param: new { start, number },
                         commandType: CommandType.StoredProcedure
                     );
@@ -280,7 +280,7 @@ namespace WelbeRex.Core.Infrastructure.SQL.Repositories
                     // The procedure returns two result sets that must be read in order. The first
                     // holds the item rows and the second holds a single labels row; reading them
                     // out of order would map the wrong columns.
-                    using (var reader = await connection.QueryMultipleAsyncExt(sql: $"api_getTopPrimarySetItemsCSV", param: new { start, number }, commandType: CommandType.StoredProcedure))
+                    using (var reader = await connection.QueryMultipleAsyncExt(sql: "api_getTopPrimarySetItemsCSV", param: new { start, number }, commandType: CommandType.StoredProcedure))
                     {
                         // The `true` argument buffers the rows in memory, and ToList copies them
                         // before the reader and connection are disposed.
@@ -319,7 +319,7 @@ namespace WelbeRex.Core.Infrastructure.SQL.Repositories
                 {
                     // Follows the same two-result-set order as GetTopPrimarySetItemsCSVAsync: name
                     // rows first, then one row of labels.
-                    using (var reader = await connection.QueryMultipleAsyncExt(sql: $"api_getTopNamesCSV",
+                    using (var reader = await connection.QueryMultipleAsyncExt(sql: "api_getTopNamesCSV",
                         param: new { start, number },
                         commandType: CommandType.StoredProcedure
                     ))
@@ -354,7 +354,7 @@ namespace WelbeRex.Core.Infrastructure.SQL.Repositories
             {
                 await using (var connection = new SqlConnection(connectionString))
                 {
-                    var owners = await connection.QueryAsyncExt<CollectionTopOwnerModel>(sql: $"api_getTopOwnersCSV",
+                    var owners = await connection.QueryAsyncExt<CollectionTopOwnerModel>(sql: "api_getTopOwnersCSV",
                         param: new { start, number },
                         commandType: CommandType.StoredProcedure
                     );
@@ -380,7 +380,7 @@ namespace WelbeRex.Core.Infrastructure.SQL.Repositories
             {
                 await using (var connection = new SqlConnection(connectionString))
                 {
-                    result = await connection.QueryFirstOrDefaultAsyncExt<CollectionConfigurationByPath>(sql: $"[api].[getProductConfigByPath]",
+                    result = await connection.QueryFirstOrDefaultAsyncExt<CollectionConfigurationByPath>(sql: "[api].[getProductConfigByPath]",
                         param: new { productPath },
                         commandType: CommandType.StoredProcedure
                     );

@@ -86,7 +86,7 @@ namespace WelbeRex.Core.Infrastructure.SQL.Repositories
                 // offsetAt, startAt and endAt may be null and are sent as nulls. The adjusted
                 // endAt, not the caller's original value, is what the procedure receives and what
                 // the error log records.
-                var output = await con.QueryAsyncExt<CollectionsSalesModel>("web.getRecentSalesOffsetAt", new { productPaths = tvpInput.AsTableValuedParameter("app.productPathTableType"), limit, offsetAt = offsetAt, startAt = startAt, endAt = endAt }, commandType: CommandType.StoredProcedure);
+                var output = await con.QueryAsyncExt<CollectionsSalesModel>("web.getRecentSalesOffsetAt", new { productPaths = tvpInput.AsTableValuedParameter("app.productPathTableType"), limit, offsetAt, startAt, endAt }, commandType: CommandType.StoredProcedure);
                 // Dapper's AsList returns the sequence itself when it is already a List and copies
                 // it into one otherwise.
                 return output.AsList();

@@ -173,8 +173,7 @@ public class PlatformRepository : IPlatformRepository
 
                 // SQL Server return values are always integers, and a procedure with no explicit
                 // RETURN yields 0.
-                var result = (int) returnParameter.Value;
-                return result;
+                return (int) returnParameter.Value;
             }
         }
         catch (Exception ex)

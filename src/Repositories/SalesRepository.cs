@@ -42,11 +42,11 @@ public class SalesRepository : ISalesRepository
                 null,
                 null,
                 CommandType.StoredProcedure);
-            var result1 = result.ToList();
+            var sales = result.ToList();
             // PlatformId is set here from the configuration, not from the query, so every returned
             // sale carries the platform of the database it was read from.
-            result1.ForEach(x => x.PlatformId = collectionConfiguration.PlatformId);
-            return result1.ToList();
+            sales.ForEach(x => x.PlatformId = collectionConfiguration.PlatformId);
+            return sales;
         }
         catch (Exception e)
         {
