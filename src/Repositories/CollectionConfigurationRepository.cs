@@ -289,9 +289,9 @@ namespace WelbeRex.Core.Infrastructure.SQL.Repositories
                         // property reads below would then throw a NullReferenceException, which
                         // the catch turns into an empty model, discarding the item rows already
                         // read.
-                        CollectionTopPrimarySetItemsModelLabels Labels = reader.Read<CollectionTopPrimarySetItemsModelLabels>(true).FirstOrDefault();
-                        data.PrimarySetItemsLabel = Labels.PrimarySetItemLabel;
-                        data.TopPrimarySetItemsLabel = Labels.TopPrimarySetItemsLabel;
+                        CollectionTopPrimarySetItemsModelLabels labels = reader.Read<CollectionTopPrimarySetItemsModelLabels>(true).FirstOrDefault();
+                        data.PrimarySetItemsLabel = labels.PrimarySetItemLabel;
+                        data.TopPrimarySetItemsLabel = labels.TopPrimarySetItemsLabel;
                     }
                 }
 
@@ -325,11 +325,11 @@ namespace WelbeRex.Core.Infrastructure.SQL.Repositories
                     ))
                     {
                         data.Data = reader.Read<CollectionTopNamesModel>(true).ToList();
-                        // As above, an empty labels set makes Labels null, and the next line
+                        // As above, an empty labels set makes labels null, and the next line
                         // throws into the catch, which returns an empty model.
-                        CollectionTopNamesModelLabels Labels = reader.Read<CollectionTopNamesModelLabels>(true).FirstOrDefault();
-                        data.NameLabel = Labels.NameLabel;
-                        data.TopNamesLabel = Labels.TopNamesLabel;
+                        CollectionTopNamesModelLabels labels = reader.Read<CollectionTopNamesModelLabels>(true).FirstOrDefault();
+                        data.NameLabel = labels.NameLabel;
+                        data.TopNamesLabel = labels.TopNamesLabel;
                     }
                 }
 

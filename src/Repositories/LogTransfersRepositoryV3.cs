@@ -64,12 +64,12 @@ namespace WelbeRex.Core.Infrastructure.SQL.Repositories
                 // address goes to the procedure as a parameter, but it is not included in the
                 // error log below.
                 var rows = await connection.QueryAsyncExt<TokenTransferModel>("[api].[getTokenTransfers]", new { productPath = collectionConfiguration.CollectionId, tokenId, address }, commandType: CommandType.StoredProcedure);
-                var listOfTokens = rows.ToList();
+                var transfers = rows.ToList();
                 // Every row from this procedure has PlatformId set from the configuration,
                 // overwriting any value mapped from the result set. The other two methods leave
                 // PlatformId as mapped.
-                listOfTokens.ForEach(x => x.PlatformId = collectionConfiguration.PlatformId);
-                return listOfTokens;
+                transfers.ForEach(x => x.PlatformId = collectionConfiguration.PlatformId);
+                return transfers;
             }
             catch (Exception ex)
             {
