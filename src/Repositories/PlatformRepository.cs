@@ -53,7 +53,7 @@ public class PlatformRepository : IPlatformRepository
     public async Task<PlatformDetailModel> GetByNameAsync(string platformName)
     {
         var connectionString = _sqlConnectionHelper.GetConnectionStringByType(ConnectionStringType.Default);
-        await using var con = new SqlConnection(connectionString);
+        await using (var con = new SqlConnection(connectionString))
         {
             // The name is lowercased before the query, so "Ethereum" is sent as "ethereum", and
             // the lowered value is also what gets logged on error. This line runs outside the try,
@@ -81,7 +81,7 @@ public class PlatformRepository : IPlatformRepository
     public async Task<PlatformDetailModel> GetByIdAsync(int platformId)
     {
         var connectionString = _sqlConnectionHelper.GetConnectionStringByType(ConnectionStringType.Default);
-        await using var con = new SqlConnection(connectionString);
+        await using (var con = new SqlConnection(connectionString))
         {
             try
             {
@@ -107,7 +107,7 @@ public class PlatformRepository : IPlatformRepository
     public async Task<PlatformDetailModel> GetPlatformSymbolByNameAsync(string platform)
     {
         var connectionString = _sqlConnectionHelper.GetConnectionStringByType(ConnectionStringType.Default);
-        await using var con = new SqlConnection(connectionString);
+        await using (var con = new SqlConnection(connectionString))
         {
             try
             {
